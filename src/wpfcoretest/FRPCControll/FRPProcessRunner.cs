@@ -1,0 +1,144 @@
+using bosxixi.ScorpioPlayer.Core.NewPlayback;
+using bosxixi.ScorpioPlayer.Core.Playback;
+using Scorpio.Assets;
+using Scorpio.Finders;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+
+namespace wpfcoretest
+{
+    public class FRPProcessRunner
+    {
+        Process _process;
+        public event EventHandler<TypedEventArgs<string>> MessageReceived;
+
+        public string Message { get; private set; }
+
+        public void Stop()
+        {
+            TryKill();
+            _process = null;
+        }
+
+        public void ForceStop()
+        {
+            TryKill();
+            _process = null;
+
+            foreach (var item in Process.GetProcessesByName("frpc"))
+            {
+                item.Kill();
+            }
+        }
+
+        public bool IsRunning()
+        {
+            try
+            {
+                var ps = Process.GetProcessesByName("frpc");
+                for (int i = 0; i < ps.Length; i++)
+                {
+                    var p = ps[i];
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
+        private void TryKill()
+        {
+            try
+            {
+                _process?.Kill();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Start(string serverAddr, string serverPort, string localIP, string localPort, string remotePort,
+            string exe, string iniConfigPath)
+        {
+            if (_process != null)
+            {
+                return;
+            }
+
+            exe = ProcessRunner.EnsureZip(exe);
+
+            var fileName = exe;
+            var configText =
+$@"[common]
+server_addr = {serverAddr}
+server_port = {serverPort}
+
+[http] 
+local_ip = {localIP}
+local_port = {localPort}
+remote_port = {remotePort}";
+            var iniFilePath = iniConfigPath;
+            File.WriteAllText(iniFilePath, configText);
+
+            var args = "-c \"" + iniFilePath + "\"";
+
+            var psi = new ProcessStartInfo(fileName, args);
+
+            psi.RedirectStandardOutput = true;
+            psi.RedirectStandardError = true;
+            psi.WindowStyle = ProcessWindowStyle.Hidden;
+
+            psi.UseShellExecute = false;
+            psi.CreateNoWindow = true;
+
+            var p = Process.Start(psi);
+            _process = p;
+            p.EnableRaisingEvents = true;
+            bool completed = false;
+
+            StringBuilder sbError = new StringBuilder();
+            StringBuilder sbOut = new StringBuilder();
+            StringBuilder sbAll = new StringBuilder();
+            p.OutputDataReceived += (_, e) =>
+            {
+                sbOut.Append(e.Data);
+                sbAll.Append(e.Data);
+                Message = sbAll.ToString();
+                MessageReceived?.Invoke(this, new TypedEventArgs<string>() { Value = e.Data });
+                Console.WriteLine(e.Data);
+            };
+
+            p.ErrorDataReceived += (_, e) =>
+            {
+                sbError.Append(e.Data);
+                sbAll.Append(e.Data);
+                Message = sbAll.ToString();
+                MessageReceived?.Invoke(this, new TypedEventArgs<string>() { Value = e.Data });
+                Console.WriteLine(e.Data);
+            };
+
+            p.Exited += (_, e) =>
+            {
+                p.Dispose();
+                completed = true;
+            };
+
+            Task.Run(async () =>
+            {
+                p.BeginOutputReadLine();
+
+                do
+                {
+                    await Task.Delay(100);
+                } while (!completed);
+            });
+        }
+    }
+}
