@@ -1,4 +1,4 @@
-using bosxixi.ScorpioPlayer.Core;
+using dalnefen.ScorpioPlayer.Core;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace wpfcoretest
 {
-    internal class TCPIP : bosxixi.Toolkit14.ViewModelBase
+    internal class TCPIP : dalnefen.Toolkit14.ViewModelBase
     {
         Timer timer;
         private bool _running;

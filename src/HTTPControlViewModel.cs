@@ -1,6 +1,5 @@
-using bosxixi.ScorpioPlayer.Core;
+using dalnefen.ScorpioPlayer.Core;
 using Humanizer;
-using IvanAkcheurov.Commons;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Configuration;
@@ -22,7 +21,7 @@ using System.Windows.Controls;
 
 namespace wpfcoretest
 {
-   public class HTTPControlViewModel : bosxixi.Toolkit14.ViewModelBase
+   public class HTTPControlViewModel : dalnefen.Toolkit14.ViewModelBase
    {
       readonly IHostNavigator hostNavigator;
       readonly ISysTray sysTray;

@@ -72,7 +72,7 @@ namespace wpfcoretest
     public interface ICustomEvent
     {
         void TrackEvent(CustomEventNames name, Dictionary<string, string> payload);
-        void TrackEvent(string name, Dictionary<string, string> payload);
+        void TrackEvent(string name, Dictionary<string, string> payload = null);
         void TrackView(CustomPageViewNames name, Dictionary<string, string> payload);
         void UpdateUser(string userId, string profileId);
 

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Scorpio;
 using System;
 using System.Collections.Concurrent;
 

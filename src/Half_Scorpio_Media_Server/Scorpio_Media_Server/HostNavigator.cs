@@ -1,6 +1,5 @@
 using ModernWpf.Controls;
 using ModernWpf.Media.Animation;
-using Scorpio;
 using System;
 using System.Windows.Controls;
 

@@ -18,6 +18,12 @@ namespace wpfcoretest
         {
             return ToolLocal.Get(str);
         }
+
+        public static string Translate(this string defaultText, string key)
+        {
+            var s = ToolLocal.Get(key);
+            return s != key ? s : defaultText;
+        }
     }
 
     public static class ToolLocal

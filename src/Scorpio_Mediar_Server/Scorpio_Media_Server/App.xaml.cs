@@ -3,12 +3,9 @@ using System.Windows;
 using System.Net.Http;
 using ModernWpf;
 using ModernWpf.Controls;
-using Scorpio;
 using System.Windows.Controls;
 using System.Linq.Expressions;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media.Timing;
-using ModernWpf.Controls.Primitives;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace wpfcoretest

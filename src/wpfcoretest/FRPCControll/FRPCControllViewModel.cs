@@ -1,5 +1,5 @@
-using bosxixi.Toolkit14;
-using bosxixi.ScorpioPlayer.Core.NewPlayback;
+using dalnefen.Toolkit14;
+using dalnefen.ScorpioPlayer.Core.NewPlayback;
 using ModernWpf.Controls;
 using MoviesFinder;
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -13,7 +13,7 @@ using System.Collections.Generic;
 
 namespace wpfcoretest
 {
-    public class FRPCControllViewModel : bosxixi.Toolkit14.ViewModelBase
+    public class FRPCControllViewModel : dalnefen.Toolkit14.ViewModelBase
     {
         private readonly IHostNavigator hostNavigator;
         private readonly ISysTray sysTray;

@@ -1,7 +1,4 @@
-using bosxixi.ScorpioPlayer.Core.NewPlayback;
-using bosxixi.ScorpioPlayer.Core.Playback;
-using Scorpio.Assets;
-using Scorpio.Finders;
+using dalnefen.ScorpioPlayer.Core.NewPlayback;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,19 +1,10 @@
-using bosxixi.ScorpioPlayer.Core.NewPlayback;
-using bosxixi.ScorpioPlayer.Core.Playback;
-using bosxixi.Toolkit14;
-using bosxixi.Toolkit14.Commands;
-using bosxixi.Toolkit14.Javascript;
-using bosxixi.Toolkit14.SimpleServer;
-using bosxixi.Toolkit14.Win32;
+using dalnefen.ScorpioPlayer.Core.NewPlayback;
+using dalnefen.Toolkit14;
 using ModernWpf;
 using ModernWpf.Controls;
 using Humanizer;
 using MoviesFinder;
 using DeviceDetectorNET;
-using FFMpegCore;
-using WPFFolderBrowser;
-using FluentIcons;
-using FluentIcons.Wpf;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
@@ -23,14 +14,7 @@ using Microsoft.Extensions.FileProviders.Physical;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Console;
 using Microsoft.Win32;
-using MoviesFinder.Models;
 using Newtonsoft.Json;
-using Peng.Receivers;
-using RestSharp;
-using SimpleWpf.IoC;
-using Soulsite.Web.M3U8;
-using SpaceCG.Wpf;
-using Swordfish.NET.Collections.Auxiliary;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -52,7 +36,7 @@ using System.Collections.Concurrent;
 
 namespace wpfcoretest
 {
-    public class PathsControlViewModel : bosxixi.Toolkit14.ViewModelBase
+    public class PathsControlViewModel : dalnefen.Toolkit14.ViewModelBase
     {
         private readonly IHostNavigator hostNavigator;
         private readonly ISysTray sysTray;

@@ -1,19 +1,10 @@
-using bosxixi.ScorpioPlayer.Core.NewPlayback;
-using bosxixi.ScorpioPlayer.Core.Playback;
-using bosxixi.Toolkit14;
-using bosxixi.Toolkit14.Commands;
-using bosxixi.Toolkit14.Javascript;
-using bosxixi.Toolkit14.SimpleServer;
-using bosxixi.Toolkit14.Win32;
+using dalnefen.ScorpioPlayer.Core.NewPlayback;
+using dalnefen.Toolkit14;
 using ModernWpf;
 using ModernWpf.Controls;
 using Humanizer;
 using MoviesFinder;
 using DeviceDetectorNET;
-using FFMpegCore;
-using WPFFolderBrowser;
-using FluentIcons;
-using FluentIcons.Wpf;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
@@ -23,14 +14,7 @@ using Microsoft.Extensions.FileProviders.Physical;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Console;
 using Microsoft.Win32;
-using MoviesFinder.Models;
 using Newtonsoft.Json;
-using Peng.Receivers;
-using RestSharp;
-using SimpleWpf.IoC;
-using Soulsite.Web.M3U8;
-using SpaceCG.Wpf;
-using Swordfish.NET.Collections.Auxiliary;
 using System.IO.Compression;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -62,7 +46,7 @@ namespace wpfcoretest
         }
     }
 
-    public class HomePageViewModel : bosxixi.Toolkit14.ViewModelBase
+    public class HomePageViewModel : dalnefen.Toolkit14.ViewModelBase
     {
         private readonly IHostNavigator hostNavigator;
         private readonly ISysTray sysTray;

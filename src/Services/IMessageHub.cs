@@ -1,0 +1,11 @@
+using System;
+
+namespace wpfcoretest
+{
+    public interface IMessageHub
+    {
+        event EventHandler<MessageEventArgs> MessageReceived;
+
+        void WriteLine(string source, string message);
+    }
+}
