@@ -25,12 +25,12 @@ namespace wpfcoretest {
             ConcurrentQueue<string> q = new ConcurrentQueue<string>();
             _messageHub.MessageReceived += (a, b) => {
                 q.Enqueue(b.Message);
-                this.Message= string.Join(Environment.NewLine, q);
                 var max = this.MaxLines == 0 ? 10 : this.MaxLines;
                 if (q.Count > max) {
                     string tmp;
                     q.TryDequeue(out tmp);
                 }
+                this.Message= string.Join(Environment.NewLine, q);
             };
             IsRunnning = true;
         }

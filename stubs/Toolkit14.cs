@@ -134,12 +134,10 @@ namespace dalnefen.Toolkit14
 
     public static class FuncConverterX
     {
-        /// <summary>Registers the toolkit's own converters: BoolToVisibility, InverseBoolToVisibility, Translate.</summary>
+        /// <summary>Registers the toolkit's own converter that the views use: BoolToVisibility (true: visible).</summary>
         public static void InitConverter(Func<object> visibilityCollapsed, Func<object> visibilityVisible, Func<string, string> translate)
         {
             FuncConverter.Converters.TryAdd("BoolToVisibility", new SimpleConverter((v, p) => v is true ? visibilityVisible() : visibilityCollapsed()));
-            FuncConverter.Converters.TryAdd("InverseBoolToVisibility", new SimpleConverter((v, p) => v is true ? visibilityCollapsed() : visibilityVisible()));
-            FuncConverter.Converters.TryAdd("Translate", new SimpleConverter((v, p) => translate(v?.ToString() ?? p?.ToString())));
         }
     }
 }
