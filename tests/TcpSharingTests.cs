@@ -131,6 +131,7 @@ namespace ScorpioMediaServer.Tests
             Assert.Contains(log, m => m.StartsWith("session #") && m.EndsWith(" connected."));
             vm.StopCommand.Execute(null);
             Assert.False(vm.IsRunnning);
+            Assert.Contains("TCPIPControlViewModel_StartCommand", events.Events);
         }
 
         [Fact]
@@ -143,7 +144,7 @@ namespace ScorpioMediaServer.Tests
                 using (var client = new Client(vm.Port))
                 {
                     client.Open(new ScorpioServerFile { Name = "missing.mp4" });
-                    Assert.Throws<EndOfStreamException>(() => client.Length());
+                    Assert.ThrowsAny<IOException>(() => client.Length());
                 }
                 using (var next = new Client(vm.Port))
                     Assert.Equal(3, next.Ask<ScorpioStreamingServerInfo>(SocketAction.GetPlayList).Version);

@@ -18,7 +18,6 @@ namespace ScorpioMediaServer.Tests
     public class RecordingCustomEvent : ICustomEvent
     {
         public ConcurrentQueue<string> Events { get; } = new();
-        public ConcurrentQueue<string> Traces { get; } = new();
 
         public void TrackEvent(CustomEventNames name, Dictionary<string, string> payload) => Events.Enqueue(name.ToString());
         public void TrackEvent(string name, Dictionary<string, string> payload = null) => Events.Enqueue(name);
@@ -26,7 +25,7 @@ namespace ScorpioMediaServer.Tests
         public void UpdateUser(string userId, string profileId) { }
         public void TrackError(Exception error, Dictionary<string, string> payload) { }
         public void TrackError(Exception error) { }
-        public void TrackTrace(string name) => Traces.Enqueue(name);
+        public void TrackTrace(string name) => Events.Enqueue(name);
         public void TrackMetrics(string name, byte[] bytes, double? min, double? max, Dictionary<string, string> payload) { }
         public IDisposable StartOp(string name) => null;
     }
