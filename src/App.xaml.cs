@@ -35,8 +35,9 @@ namespace wpfcoretest
         }
 
         public string BasePath { get; set; }
-        public string BytesOutPerSecText { get; set; }
-        public string BytesInPerSecText { get; set; }
+        string _bytesOutPerSecText, _bytesInPerSecText;
+        public string BytesOutPerSecText { get { return _bytesOutPerSecText; } set { this.Set(ref _bytesOutPerSecText, value); } }
+        public string BytesInPerSecText { get { return _bytesInPerSecText; } set { this.Set(ref _bytesInPerSecText, value); } }
 
         public TCPIP ViewModel => this;
 
@@ -83,6 +84,7 @@ namespace wpfcoretest
                 while (true)
                 {
                     TcpClient client = await server.AcceptTcpClientAsync();
+                    FileStream fileStream = null;
                     _ = Task.Run(() =>
                     {
                         WriteLine($"session #{Task.CurrentId} connected.");
@@ -92,7 +94,6 @@ namespace wpfcoretest
                         var reader = new BinaryReader2(stream);
                         var writer = new BinaryWriter2(stream);
 
-                        FileStream fileStream = null;
                         BinaryReader fileStreamReader = null;
 
                         int i = 0;
@@ -116,7 +117,7 @@ namespace wpfcoretest
 
                                         if (sm.FullName != null)
                                         {
-                                            fileStream = new FileInfo(sm.FullName).OpenRead();
+                                            fileStream = new FileInfo(InBasePath(sm.FullName)).OpenRead();
                                         }
                                         else if (!string.IsNullOrEmpty(sm.Folder))
                                         {
@@ -217,7 +218,7 @@ namespace wpfcoretest
                                         IEnumerable<FileInfo> subtitleFiles;
                                         if (sm.FullName != null)
                                         {
-                                            subtitleFiles = new FileInfo(sm.FullName)
+                                            subtitleFiles = new FileInfo(InBasePath(sm.FullName))
                                                 .Directory.GetFiles()
                                                 .Where(c => c.Name.Contains(sm.Name.Replace(sm.FileType, string.Empty)))
                                                 .Where(c => Extension.IsSubtitleType(c.Extension));
@@ -264,7 +265,7 @@ namespace wpfcoretest
                                     }
                                 case SocketAction.EnumSubFolders:
                                     {
-                                        var json2 = JsonConvert.SerializeObject(Directory.GetDirectories(reader.ReadString(ref bytesIn))
+                                        var json2 = JsonConvert.SerializeObject(Directory.GetDirectories(InBasePath(reader.ReadString(ref bytesIn)))
                                                 .Select(c => MediaServer.EX.GetScorpioServerFolder(c))
                                                 .Where(c => c != null));
                                         writer.Write(json2, ref bytesOut);
@@ -276,6 +277,7 @@ namespace wpfcoretest
                                         string folderName2 = reader.ReadString(ref bytesIn);
                                         if (Directory.Exists(folderName2))
                                         {
+                                            folderName2 = InBasePath(folderName2);
                                             DirectoryInfo folderName = new DirectoryInfo(folderName2);
                                             var json2 = JsonConvert.SerializeObject(Directory.GetFiles(folderName2).Select(c => new FileInfo(c)).Select(c => new ScorpioServerFile()
                                             {
@@ -312,6 +314,10 @@ namespace wpfcoretest
                             }
                         }
                         WriteLine($"session #{Task.CurrentId} disconnected.");
+                    }).ContinueWith(t =>
+                    {
+                        fileStream?.Dispose();
+                        if (t.IsFaulted) WriteLine($"session #{t.Id} ended: {t.Exception.InnerException.Message}");
                     });
                 }
             }
@@ -322,6 +328,7 @@ namespace wpfcoretest
             catch (SocketException e)
             {
                 WriteLine("SocketException: " + e.Message);
+                if (e.SocketErrorCode != SocketError.OperationAborted) Stop();
             }
             catch (ObjectDisposedException)
             {
@@ -340,6 +347,16 @@ namespace wpfcoretest
                 WriteLine($"server #{Task.CurrentId} stopped.");
                 IsRunning = false;
             }
+        }
+
+        /// <summary>The full path of a path that the client names, only if it lies in the shared folder.</summary>
+        private string InBasePath(string path)
+        {
+            var fullPath = Path.GetFullPath(path);
+            var relative = Path.GetRelativePath(Path.GetFullPath(ViewModel.BasePath), fullPath);
+            if (relative == ".." || relative.StartsWith(".." + Path.DirectorySeparatorChar) || Path.IsPathRooted(relative))
+                throw new UnauthorizedAccessException($"{path} is not in the shared folder.");
+            return fullPath;
         }
 
         private void WriteLine(string v)

@@ -146,10 +146,10 @@ namespace wpfcoretest
 
                if (port.IsNotEmptyItems())
                {
-                  if (int.TryParse(port, out var nport) && nport > 1 && nport < 65535)
+                  if (int.TryParse(port, out var nport) && nport >= 1 && nport <= 65535)
                   {
                      Port = nport.ToString();
-                     CustomEvent.TrackEvent("HTTPControlViewModel_StartCommand", new Dictionary<string, string>() { ["Port"] = Port });
+                     CustomEvent.TrackEvent("HTTPControlViewModel_ChangePortCommand", new Dictionary<string, string>() { ["Port"] = Port });
                   }
                   else
                      Alert("Invalid Port Format!".Translate("Code_Invalid_Port_Format"));
@@ -282,6 +282,8 @@ namespace wpfcoretest
             }
             catch (Exception ex)
             {
+               this.fileMonitors.ForEach(c => c.Dispose());
+               (_app as IDisposable)?.Dispose();
                MessageBox.Show(ex.Message);
             }
          });
@@ -292,6 +294,8 @@ namespace wpfcoretest
             {
                this.CustomEvent.TrackEvent("HTTPControlViewModel_StopCommand");
                await _app.StopAsync();
+               this.fileMonitors.ForEach(c => c.Dispose());
+               this.fileMonitors.Clear();
                IsRunnning = false;
             }
             catch (Exception ex)

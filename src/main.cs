@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace wpfcoretest
@@ -56,7 +57,14 @@ namespace wpfcoretest
             var processes = System.Diagnostics.Process.GetProcessesByName("ScorpioMediaServer.HTTP");
             foreach (var process in processes)
             {
-                process.Kill();
+                try
+                {
+                    process.Kill();
+                }
+                catch (Exception)
+                {
+                }
+                process.Dispose();
             }
         }
 
@@ -110,8 +118,11 @@ namespace wpfcoretest
             process.OutputDataReceived += (a, b) =>
              {
                  sbOut.Append(b.Data);
-                 sbAll.Append(b.Data);
-                 Message = sbAll.ToString();
+                 lock (sbAll)
+                 {
+                     sbAll.Append(b.Data);
+                     Message = sbAll.ToString();
+                 }
                  MessageReceived?.Invoke(this, new dalnefen.ScorpioPlayer.Core.NewPlayback.TypedEventArgs<string>() { Value = b.Data });
                  Console.WriteLine(b.Data);
              };
@@ -119,8 +130,11 @@ namespace wpfcoretest
             process.ErrorDataReceived += (a, b) =>
             {
                 sbError.Append(b.Data);
-                sbAll.Append(b.Data);
-                Message = sbAll.ToString();
+                lock (sbAll)
+                {
+                    sbAll.Append(b.Data);
+                    Message = sbAll.ToString();
+                }
                 MessageReceived?.Invoke(this, new dalnefen.ScorpioPlayer.Core.NewPlayback.TypedEventArgs<string>() { Value = b.Data });
                 Console.WriteLine(b.Data);
             };
@@ -128,6 +142,7 @@ namespace wpfcoretest
             process.Exited += (a, b) =>
             {
                 process.Dispose();
+                Interlocked.CompareExchange(ref _process, null, process);
                 completed = true;
             };
 

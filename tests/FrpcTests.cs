@@ -51,6 +51,38 @@ namespace ScorpioMediaServer.Tests
         }
 
         [Fact]
+        public void ReportsWhatFrpcWritesToStandardError()
+        {
+            var closedPort = TestSupport.FreePort().ToString();
+            var lines = new ConcurrentQueue<string>();
+            var runner = new FRPProcessRunner();
+            runner.MessageReceived += (s, e) => lines.Enqueue(e.Value);
+            try
+            {
+                runner.Start("127.0.0.1", closedPort, "127.0.0.1", "3321", "8080", StandInFrpc(), Path.Combine(TestSupport.NewFolder(), "frpc.ini"));
+                TestSupport.WaitUntil(() => lines.Any(l => l?.Contains($"127.0.0.1:{closedPort} failed") == true));
+            }
+            finally
+            {
+                runner.ForceStop();
+            }
+        }
+
+        [Fact]
+        public void HttpRunnerStartsAgainAfterTheServerExitsOnItsOwn()
+        {
+            var lines = new ConcurrentQueue<string>();
+            var runner = new HTTPProcessRunner();
+            runner.MessageReceived += (s, e) => lines.Enqueue(e.Value);
+            // Without "-c <ini>" the stand-in frpc prints its usage and exits at once.
+            TestSupport.WaitUntil(() =>
+            {
+                runner.Start(new ArgType { ListenIP = "127.0.0.1", Port = 8080 }, StandInFrpc());
+                return lines.Count(l => l?.StartsWith("usage:") == true) >= 2;
+            });
+        }
+
+        [Fact]
         public void EnsureZipUnpacksTheExeOnlyWhenItIsMissing()
         {
             var folder = TestSupport.NewFolder();

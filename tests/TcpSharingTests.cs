@@ -156,6 +156,33 @@ namespace ScorpioMediaServer.Tests
         }
 
         [Fact]
+        public void PathsOutsideTheSharedFolderEndTheSession()
+        {
+            var (_, log, events) = TestSupport.RegisterServices();
+            string outside = TestSupport.NewFolder(), otherFile = Path.Combine(outside, "other.mp4");
+            File.WriteAllBytes(otherFile, video);
+            File.WriteAllText(Path.Combine(outside, "other.srt"), "subtitle");
+            Directory.CreateDirectory(Path.Combine(outside, "private"));
+            var otherJson = JsonConvert.SerializeObject(new ScorpioServerFile { Name = "other.mp4", FileType = ".mp4", FullName = otherFile });
+            var vm = StartServer(events);
+            try
+            {
+                foreach (var ask in new Action<Client>[] {
+                    c => { c.Open(new ScorpioServerFile { Name = "other.mp4", FullName = otherFile }); c.Length(); },
+                    c => c.Ask<List<SubtitlePackage>>(SocketAction.EnumSubtitle, otherJson),
+                    c => c.Ask<List<ScorpioServerFolder>>(SocketAction.EnumSubFolders, outside),
+                    c => c.Ask<List<ScorpioServerFile>>(SocketAction.EnumFiles, outside) })
+                    using (var client = new Client(vm.Port))
+                        Assert.ThrowsAny<IOException>(() => ask(client));
+                TestSupport.WaitUntil(() => log.Count(m => m.EndsWith("is not in the shared folder.")) == 4);
+            }
+            finally
+            {
+                vm.StopCommand.Execute(null);
+            }
+        }
+
+        [Fact]
         public void RestoresSavedSettingsButNotAFolderThatIsGone()
         {
             settings.TCPIPBasePath = basePath;

@@ -23,6 +23,14 @@ namespace wpfcoretest
             this.sysTray = sysTray;
             this.appSettings = appSettings;
             CustomEvent = customEvent;
+            _TCPIP.PropertyChanged += (a, b) =>
+            {
+                if (b.PropertyName == nameof(_TCPIP.IsRunning))
+                {
+                    IsRunnning = _TCPIP.IsRunning;
+                    RaisePropertyChanged(nameof(IsRunnning));
+                }
+            };
 
 
             if (appSettings.TCPIPBasePath.IsNotEmptyItems() && Directory.Exists(appSettings.TCPIPBasePath))
@@ -146,7 +154,7 @@ namespace wpfcoretest
                         int Lport;
                         if (int.TryParse(inputPort, out Lport))
                         {
-                            if (Lport > 1 && Lport < 65535)
+                            if (Lport >= 1 && Lport <= 65535)
                             {
                                 Port = Lport.ToString();
                                 CustomEvent.TrackEvent($"{nameof(TCPIPControlViewModel)}_{nameof(ChangePortCommand)}", new Dictionary<string, string>() { ["Port"] = Port });
@@ -178,14 +186,6 @@ namespace wpfcoretest
 
                     _TCPIP.BasePath = BasePath;
 
-                    _TCPIP.PropertyChanged += (a, b) =>
-                    {
-                        if (b.PropertyName == nameof(_TCPIP.IsRunning))
-                        {
-                            IsRunnning = _TCPIP.IsRunning;
-                            RaisePropertyChanged(nameof(IsRunnning));
-                        }
-                    };
                     _TCPIP.Start(IPAddress.Parse(ListenIP), int.Parse(Port));
                 }
                 catch (Exception ex)

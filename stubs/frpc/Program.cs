@@ -1,6 +1,7 @@
 // Stand-in for frpc, the client program of the frp tunnel, which no package registry serves. `frpc -c <ini>`
 // reads the ini that FRPProcessRunner writes, says what it would open, connects to server_addr:server_port and
-// says whether that worked, then runs until it is killed. It tunnels nothing: put the real frpc.exe in win32/.
+// says whether that worked (a failure on standard error), then runs until it is killed. It tunnels nothing: put
+// the real frpc.exe in win32/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +36,7 @@ try
 }
 catch (Exception e)
 {
-    Console.WriteLine($"login to server {Value("common.server_addr")}:{Value("common.server_port")} failed: {e.Message}");
+    Console.Error.WriteLine($"login to server {Value("common.server_addr")}:{Value("common.server_port")} failed: {e.Message}");
 }
 Thread.Sleep(Timeout.Infinite);
 return 0;

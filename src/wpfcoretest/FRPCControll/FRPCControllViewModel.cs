@@ -79,7 +79,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port > 1 && port < 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
                         {
                             FRPCRemotePort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeRemotePortCommand), new Dictionary<string, string>() { { "Port", FRPCRemotePort } });
@@ -102,7 +102,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port > 1 && port < 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
                         {
                             FRPCServerPort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeServerPortCommand), new Dictionary<string, string>() { { "Port", FRPCServerPort } });
@@ -148,7 +148,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port > 1 && port < 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
                         {
                             FRPCLocalPort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeLocalPortCommand), new Dictionary<string, string>() { { "Port", FRPCLocalPort } });
@@ -193,7 +193,7 @@ namespace wpfcoretest
                 try
                 {
                     CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(StartCommand), new Dictionary<string, string>());
-                    var tempFile = Path.GetTempFileName();
+                    var tempFile = Path.Combine(Path.GetTempPath(), "frpc.ini");
                     _runner.ForceStop(); // stop any previous frpc process instances.
                     string frpcExePath = wpfcoretest.ex.GetAppPath("win32/frpc.exe");
                     _runner.Start(FRPCServerIP, FRPCServerPort, FRPCLocalIP, FRPCLocalPort, FRPCRemotePort,

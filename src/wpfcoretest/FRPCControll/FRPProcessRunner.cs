@@ -29,7 +29,14 @@ namespace wpfcoretest
 
             foreach (var item in Process.GetProcessesByName("frpc"))
             {
-                item.Kill();
+                try
+                {
+                    item.Kill();
+                }
+                catch (Exception)
+                {
+                }
+                item.Dispose();
             }
         }
 
@@ -106,8 +113,11 @@ remote_port = {remotePort}";
             p.OutputDataReceived += (_, e) =>
             {
                 sbOut.Append(e.Data);
-                sbAll.Append(e.Data);
-                Message = sbAll.ToString();
+                lock (sbAll)
+                {
+                    sbAll.Append(e.Data);
+                    Message = sbAll.ToString();
+                }
                 MessageReceived?.Invoke(this, new TypedEventArgs<string>() { Value = e.Data });
                 Console.WriteLine(e.Data);
             };
@@ -115,8 +125,11 @@ remote_port = {remotePort}";
             p.ErrorDataReceived += (_, e) =>
             {
                 sbError.Append(e.Data);
-                sbAll.Append(e.Data);
-                Message = sbAll.ToString();
+                lock (sbAll)
+                {
+                    sbAll.Append(e.Data);
+                    Message = sbAll.ToString();
+                }
                 MessageReceived?.Invoke(this, new TypedEventArgs<string>() { Value = e.Data });
                 Console.WriteLine(e.Data);
             };
@@ -130,6 +143,7 @@ remote_port = {remotePort}";
             Task.Run(async () =>
             {
                 p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
 
                 do
                 {

@@ -60,7 +60,7 @@ namespace wpfcoretest
         {
             PickFolderCommand = new SimpleCommand(async (p) =>
             {
-                CustomEvent.TrackEvent(nameof(HTTPControlViewModel) + "_" + nameof(PickFolderCommand), new Dictionary<string, string>());
+                CustomEvent.TrackEvent(nameof(PathsControlViewModel) + "_" + nameof(PickFolderCommand), new Dictionary<string, string>());
                 var folder = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog();
                 folder.Title = ex.Translate("Code_PickFolderCommand");
                 folder.IsFolderPicker = true;

@@ -191,16 +191,21 @@ namespace wpfcoretest
         {
             _userId = userId;
             _profileId = profileId;
+            _userUpdated = true;
         }
         string _userId = null;
         string _profileId = null;
+        bool _userUpdated = false;
         void EnsureUser()
         {
             try
             {
                 IAppSettings appsettings = IOC.Container.GetInstance<IAppSettings>();
-                _userId = appsettings.UserID;
-                _profileId = appsettings.ProfileID;
+                if (!_userUpdated)
+                {
+                    _userId = appsettings.UserID;
+                    _profileId = appsettings.ProfileID;
+                }
                 TryRun(() =>
                 {
                     _client.Context.User.AuthenticatedUserId = _userId;
@@ -390,8 +395,8 @@ namespace wpfcoretest
                 {
                     page.Properties.Add(temp.Key, temp.Value);
                 }
-                page.Properties.Add("Bits", string.Join("", bytes.Select((c) => c == 0 ? 0 : 1)));
-                page.Properties.Add("Bytes", string.Join(",", bytes));
+                page.Properties.Add("Bits", string.Join("", (bytes ?? new byte[0]).Select((c) => c == 0 ? 0 : 1)));
+                page.Properties.Add("Bytes", string.Join(",", bytes ?? new byte[0]));
                 page.Properties.Add("Ticks", totalTicks.ToString());
                 _client.TrackMetric(page);
             }
