@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace wpfcoretest
 {
-    public static class IPersistSettings
+    public static class PersistSettings
     {
         static string _appdata;
         public static string GetAppDataPath(string folder)
@@ -18,7 +18,7 @@ namespace wpfcoretest
             return dir;
         }
 
-        static IPersistSettings()
+        static PersistSettings()
         {
             _appdata = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ScorpioMediaServer", "Settings");
             if (!Directory.Exists(_appdata))
@@ -84,11 +84,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("RuntimeConfigID", string.Empty);
+                return PersistSettings.Get("RuntimeConfigID", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("RuntimeConfigID", value);
+                PersistSettings.Set("RuntimeConfigID", value);
             }
         }
 
@@ -96,11 +96,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("SendLog", true.ToString());
+                return PersistSettings.Get("SendLog", true.ToString());
             }
             set
             {
-                IPersistSettings.Set("SendLog", value);
+                PersistSettings.Set("SendLog", value);
             }
         }
 
@@ -108,11 +108,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("AutoStart", false.ToString());
+                return PersistSettings.Get("AutoStart", false.ToString());
             }
             set
             {
-                IPersistSettings.Set("AutoStart", value);
+                PersistSettings.Set("AutoStart", value);
             }
         }
 
@@ -120,11 +120,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("FRPCServerIP", string.Empty);
+                return PersistSettings.Get("FRPCServerIP", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("FRPCServerIP", value);
+                PersistSettings.Set("FRPCServerIP", value);
             }
         }
 
@@ -132,11 +132,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("FRPCServerPort", "7000");
+                return PersistSettings.Get("FRPCServerPort", "7000");
             }
             set
             {
-                IPersistSettings.Set("FRPCServerPort", value);
+                PersistSettings.Set("FRPCServerPort", value);
             }
         }
 
@@ -144,11 +144,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("FRPCLocalIP", "127.0.0.1");
+                return PersistSettings.Get("FRPCLocalIP", "127.0.0.1");
             }
             set
             {
-                IPersistSettings.Set("FRPCLocalIP", value);
+                PersistSettings.Set("FRPCLocalIP", value);
             }
         }
 
@@ -156,11 +156,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("FRPCLocalPort", "9989");
+                return PersistSettings.Get("FRPCLocalPort", "9989");
             }
             set
             {
-                IPersistSettings.Set("FRPCLocalPort", value);
+                PersistSettings.Set("FRPCLocalPort", value);
             }
         }
 
@@ -168,11 +168,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("FRPCRemotePort", "80");
+                return PersistSettings.Get("FRPCRemotePort", "80");
             }
             set
             {
-                IPersistSettings.Set("FRPCRemotePort", value);
+                PersistSettings.Set("FRPCRemotePort", value);
             }
         }
 
@@ -181,11 +181,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("UserIDTracker", string.Empty);
+                return PersistSettings.Get("UserIDTracker", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("UserIDTracker", value);
+                PersistSettings.Set("UserIDTracker", value);
             }
         }
 
@@ -193,11 +193,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("DeviceCode", string.Empty);
+                return PersistSettings.Get("DeviceCode", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("DeviceCode", value);
+                PersistSettings.Set("DeviceCode", value);
             }
         }
 
@@ -205,11 +205,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("UserID", string.Empty);
+                return PersistSettings.Get("UserID", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("UserID", value);
+                PersistSettings.Set("UserID", value);
             }
         }
 
@@ -217,11 +217,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("ProfileID", string.Empty);
+                return PersistSettings.Get("ProfileID", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("ProfileID", value);
+                PersistSettings.Set("ProfileID", value);
             }
         }
 
@@ -229,11 +229,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("TCPIPBasePath", string.Empty);
+                return PersistSettings.Get("TCPIPBasePath", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("TCPIPBasePath", value);
+                PersistSettings.Set("TCPIPBasePath", value);
             }
         }
 
@@ -241,11 +241,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("TCPIPPort", "3320");
+                return PersistSettings.Get("TCPIPPort", "3320");
             }
             set
             {
-                IPersistSettings.Set("TCPIPPort", value);
+                PersistSettings.Set("TCPIPPort", value);
             }
         }
 
@@ -253,11 +253,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("TCPIPIP", "0.0.0.0");
+                return PersistSettings.Get("TCPIPIP", "0.0.0.0");
             }
             set
             {
-                IPersistSettings.Set("TCPIPIP", value);
+                PersistSettings.Set("TCPIPIP", value);
             }
         }
 
@@ -265,11 +265,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("HTTPBasePath", string.Empty);
+                return PersistSettings.Get("HTTPBasePath", string.Empty);
             }
             set
             {
-                IPersistSettings.Set("HTTPBasePath", value);
+                PersistSettings.Set("HTTPBasePath", value);
             }
         }
 
@@ -277,11 +277,11 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("HTTPPort", "3321");
+                return PersistSettings.Get("HTTPPort", "3321");
             }
             set
             {
-                IPersistSettings.Set("HTTPPort", value);
+                PersistSettings.Set("HTTPPort", value);
             }
         }
 
@@ -289,15 +289,15 @@ namespace wpfcoretest
         {
             get
             {
-                return IPersistSettings.Get("HTTPIP", "0.0.0.0");
+                return PersistSettings.Get("HTTPIP", "0.0.0.0");
             }
             set
             {
-                IPersistSettings.Set("HTTPIP", value);
+                PersistSettings.Set("HTTPIP", value);
             }
         }
 
-        public Dictionary<string, string> HTTPPaths => IPersistSettings.StartWith("HTTPPaths");
+        public Dictionary<string, string> HTTPPaths => PersistSettings.StartWith("HTTPPaths");
     }
 
 

@@ -78,7 +78,7 @@ namespace wpfcoretest
                     var folderName = folder.FileName;
                     var dirInfo = new DirectoryInfo(folderName);
 
-                    IPersistSettings.AddPath(dirInfo.Name, folderName);
+                    PersistSettings.AddPath(dirInfo.Name, folderName);
 
                     await LoadAsync();
                 }
@@ -115,7 +115,7 @@ namespace wpfcoretest
             var item = Items.FirstOrDefault(c => c == path);
             if (item != null)
             {
-                IPersistSettings.RemovePath(path);
+                PersistSettings.RemovePath(path);
                 Items.Remove(item);
             }
         }

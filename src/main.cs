@@ -23,7 +23,7 @@ namespace wpfcoretest
                 var zipFile = Path.Combine(fileInfo.Directory.FullName, "bin.zip");
                 if (File.Exists(zipFile))
                 {
-                    var folder = IPersistSettings.GetAppDataPath(_version);
+                    var folder = PersistSettings.GetAppDataPath(_version);
                     var extracted = Path.Combine(folder, fileInfo.Name);
                     if (File.Exists(extracted) == false)
                     {

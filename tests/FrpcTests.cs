@@ -96,7 +96,7 @@ namespace ScorpioMediaServer.Tests
             ZipFile.CreateFromDirectory(Path.GetDirectoryName(zipped), Path.Combine(folder, "bin.zip"));
 
             var unpacked = ProcessRunner.EnsureZip(Path.Combine(folder, name));
-            Assert.Equal(Path.Combine(IPersistSettings.GetAppDataPath("5.0"), name), unpacked);
+            Assert.Equal(Path.Combine(PersistSettings.GetAppDataPath("5.0"), name), unpacked);
             Assert.Equal("zipped exe", File.ReadAllText(unpacked));
         }
     }

@@ -24,7 +24,7 @@ namespace ScorpioMediaServer.Tests
             File.WriteAllText(Path.Combine(basePath, "shared.txt"), "shared bytes");
             File.WriteAllText(Path.Combine(extraPath, "extra-file.mp4"), "extra");
             extraName = new DirectoryInfo(extraPath).Name;
-            IPersistSettings.AddPath(extraName, extraPath);
+            PersistSettings.AddPath(extraName, extraPath);
         }
 
         (HTTPControlViewModel, ConcurrentQueue<string>) Start(bool useCors = false)
