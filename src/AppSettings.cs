@@ -59,7 +59,7 @@ namespace wpfcoretest
         public static void RemovePath(string path)
         {
             var settings = new AppSettings();
-            var key = settings.HTTPPaths.Select(c => new dalnefen.Toolkit14.QueueItem { IMDbID = c.Key, Payload = c.Value }).FirstOrDefault(c => c.Payload == path)?.IMDbID;
+            var key = settings.HTTPPaths.FirstOrDefault(c => c.Value == path).Key;
             if (key.IsNotEmptyItems())
             {
                 var skip = Path.Combine(_appdata, "HTTPPaths_" + key);

@@ -35,8 +35,6 @@ namespace wpfcoretest
             var config = _getCurrentConfig();
             if (config.EventId == 0 || config.EventId == eventId.Id)
             {
-                ConsoleColor originalColor = Console.ForegroundColor;
-
                 WriteLine($"[{eventId.Id,2}: {logLevel,-12}]");
                 WriteLine("     " + _name + " - " + formatter(state, exception));
             }

@@ -45,11 +45,7 @@ namespace wpfcoretest
             try
             {
                 var ps = Process.GetProcessesByName("frpc");
-                for (int i = 0; i < ps.Length; i++)
-                {
-                    var p = ps[i];
-                    return true;
-                }
+                return ps.Length > 0;
             }
             catch (Exception)
             {
@@ -78,7 +74,6 @@ namespace wpfcoretest
 
             exe = ProcessRunner.EnsureZip(exe);
 
-            var fileName = exe;
             var configText =
 $@"[common]
 server_addr = {serverAddr}
@@ -88,12 +83,11 @@ server_port = {serverPort}
 local_ip = {localIP}
 local_port = {localPort}
 remote_port = {remotePort}";
-            var iniFilePath = iniConfigPath;
-            File.WriteAllText(iniFilePath, configText);
+            File.WriteAllText(iniConfigPath, configText);
 
-            var args = "-c \"" + iniFilePath + "\"";
+            var args = "-c \"" + iniConfigPath + "\"";
 
-            var psi = new ProcessStartInfo(fileName, args);
+            var psi = new ProcessStartInfo(exe, args);
 
             psi.RedirectStandardOutput = true;
             psi.RedirectStandardError = true;

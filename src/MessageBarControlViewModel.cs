@@ -27,8 +27,7 @@ namespace wpfcoretest {
                 q.Enqueue(b.Message);
                 var max = this.MaxLines == 0 ? 10 : this.MaxLines;
                 if (q.Count > max) {
-                    string tmp;
-                    q.TryDequeue(out tmp);
+                    q.TryDequeue(out _);
                 }
                 this.Message= string.Join(Environment.NewLine, q);
             };

@@ -32,7 +32,7 @@ namespace wpfcoretest
 
             FeedbackCommand = new SimpleCommand(p =>
             {
-                string address = $"mailto:{"support@vendor.example"}?subject={System.Uri.EscapeDataString("Scorpio Media Server v6 - REF: " + appSettings.UserIDTracker)}&body={""}";
+                string address = $"mailto:support@vendor.example?subject={System.Uri.EscapeDataString("Scorpio Media Server v6 - REF: " + appSettings.UserIDTracker)}&body=";
                 Process.Start(new ProcessStartInfo(address) { UseShellExecute = true });
                 return;
             });

@@ -73,11 +73,7 @@ namespace wpfcoretest
             try
             {
                 var processes = System.Diagnostics.Process.GetProcessesByName("ScorpioMediaServer.HTTP");
-                for (int i = 0; i < processes.Length; i++)
-                {
-                    var process = processes[i];
-                    return true;
-                }
+                return processes.Length > 0;
             }
             catch (Exception)
             {

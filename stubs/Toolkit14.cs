@@ -109,12 +109,6 @@ namespace dalnefen.Toolkit14
         }
     }
 
-    public class QueueItem
-    {
-        public string IMDbID { get; set; }
-        public string Payload { get; set; }
-    }
-
     /// <summary>A one-way converter: value and parameter in, converted value out.</summary>
     public class SimpleConverter
     {

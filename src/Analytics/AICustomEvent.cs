@@ -62,7 +62,7 @@ namespace wpfcoretest
                 var config = Microsoft.ApplicationInsights.Extensibility.TelemetryConfiguration.CreateDefault();
                 config.TelemetryInitializers.Add(new HttpDependenciesParsingTelemetryInitializer());
                 InitializeDependencyTracking(config);
-                _packageName = $"ScorpioMediaServer_Desktop";
+                _packageName = "ScorpioMediaServer_Desktop";
                 config.InstrumentationKey = AppInsightsInstrumentationKey;
                 QuickPulseTelemetryProcessor quickPulseProcessor = null;
                 config.DefaultTelemetrySink.TelemetryProcessorChainBuilder
@@ -249,7 +249,7 @@ namespace wpfcoretest
                     payload = new Dictionary<string, string>();
                 }
                 TrySetDeviceInfo(payload);
-                _client.TrackEvent(name.ToString(), payload);
+                _client.TrackEvent(name, payload);
             }
             catch (Exception e)
             {
@@ -281,7 +281,7 @@ namespace wpfcoretest
                     payload = new Dictionary<string, string>();
                 }
                 TrySetDeviceInfo(payload);
-                _client.TrackTrace(name.ToString(), payload);
+                _client.TrackTrace(name, payload);
 
             }
             catch (Exception e)
