@@ -321,7 +321,7 @@ namespace wpfcoretest
                     });
                 }
             }
-            catch (SocketException e) when (e.ErrorCode == 10048)
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse)
             {
                 MessageBox.Show(e.Message);
             }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using MoviesFinder;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,7 +8,7 @@ namespace wpfcoretest
     /// <summary>
     /// Interaction logic for TCPIPControl.xaml
     /// </summary>
-    public partial class TCPIPControl : UserControl, INotifyPropertyChangedSystem, System.ComponentModel.INotifyPropertyChanged
+    public partial class TCPIPControl : UserControl, System.ComponentModel.INotifyPropertyChanged
     {
         public TCPIPControlViewModel VM = IOC.Container.GetInstance<TCPIPControlViewModel>();
         public TCPIPControl()

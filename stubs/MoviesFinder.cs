@@ -1,5 +1,5 @@
-// Stand-in for MoviesFinder, the maker's outside library that no package registry serves: SimpleCommand,
-// INotifyPropertyChangedSystem, and the services that IOC.Initialize registers (nothing here calls their members).
+// Stand-in for MoviesFinder, the maker's outside library that no package registry serves: SimpleCommand
+// and the services that IOC.Initialize registers (nothing here calls their members).
 using System;
 using System.Windows.Input;
 
@@ -17,8 +17,6 @@ namespace MoviesFinder
 
         public void Execute(object parameter) => _execute(parameter);
     }
-
-    public interface INotifyPropertyChangedSystem { }
 
     public interface IMovieBasic { }
     public interface IMovieDetail { }
