@@ -62,10 +62,10 @@ namespace wpfcoretest
             var key = settings.HTTPPaths.FirstOrDefault(c => c.Value == path).Key;
             if (key.IsNotEmptyItems())
             {
-                var skip = Path.Combine(_appdata, "HTTPPaths_" + key);
-                if (File.Exists(skip))
+                var file = Path.Combine(_appdata, "HTTPPaths_" + key);
+                if (File.Exists(file))
                 {
-                    File.Delete(skip);
+                    File.Delete(file);
                 }
             }
         }

@@ -26,10 +26,10 @@ namespace wpfcoretest
             this.FRPCControl_FRPCRemotePort.Content = ex.Translate("Code_FRPCControl_RemotePort");
             HomePage_STOP.Text = ex.Translate("Code_HomePage_STOP");
             HomePage_Advance.Text = ex.Translate("Code_HomePage_Advance");
-            this.Loaded += TCPIPControl_Loaded;
+            this.Loaded += FRPCControl_Loaded;
         }
 
-        private async void TCPIPControl_Loaded(object sender, RoutedEventArgs e)
+        private async void FRPCControl_Loaded(object sender, RoutedEventArgs e)
         {
             await VM.LoadAsync();
         }

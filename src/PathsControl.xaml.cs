@@ -17,7 +17,7 @@ namespace wpfcoretest
             this.InitializeComponent();
             this.PickFolder.Text = "Code_PathsControl_PickFolder".Translate();
  
-            Loaded += HTTPControl_Loaded;
+            Loaded += PathsControl_Loaded;
         }
 
         private void Btn_Click(object sender, RoutedEventArgs e)
@@ -34,7 +34,7 @@ namespace wpfcoretest
             }
         }
 
-        private async void HTTPControl_Loaded(object sender, RoutedEventArgs e)
+        private async void PathsControl_Loaded(object sender, RoutedEventArgs e)
         {
             await VM.LoadAsync();
         }

@@ -242,12 +242,12 @@ namespace wpfcoretest
                                         var spList = new List<SubtitlePackage>();
                                         foreach (var subtitleFile in subtitleFiles)
                                         {
-                                            var pack的srt = new SubtitlePackage()
+                                            var subtitlePackage = new SubtitlePackage()
                                             {
                                                 Base64 = Convert.ToBase64String(File.ReadAllBytes(subtitleFile.FullName)),
                                                 Name = subtitleFile.Name
                                             };
-                                            spList.Add(pack的srt);
+                                            spList.Add(subtitlePackage);
                                         }
                                         var json2 = JsonConvert.SerializeObject(spList);
                                         writer.Write(json2, ref bytesOut);

@@ -378,27 +378,27 @@ namespace wpfcoretest
                     payload = new Dictionary<string, string>();
                 }
                 TrySetDeviceInfo(payload);
-                var page = new MetricTelemetry();
-                page.Name = name;
+                var metric = new MetricTelemetry();
+                metric.Name = name;
                 int totalTicks = bytes == null ? 0 : bytes.Count((c) => c != 0);
-                page.Sum = totalTicks;
-                page.Count = bytes != null ? bytes.Length : 0;
+                metric.Sum = totalTicks;
+                metric.Count = bytes != null ? bytes.Length : 0;
                 if (min != null)
                 {
-                    page.Min = min;
+                    metric.Min = min;
                 }
                 if (max != null)
                 {
-                    page.Max = max;
+                    metric.Max = max;
                 }
                 foreach (var temp in payload)
                 {
-                    page.Properties.Add(temp.Key, temp.Value);
+                    metric.Properties.Add(temp.Key, temp.Value);
                 }
-                page.Properties.Add("Bits", string.Join("", (bytes ?? new byte[0]).Select((c) => c == 0 ? 0 : 1)));
-                page.Properties.Add("Bytes", string.Join(",", bytes ?? new byte[0]));
-                page.Properties.Add("Ticks", totalTicks.ToString());
-                _client.TrackMetric(page);
+                metric.Properties.Add("Bits", string.Join("", (bytes ?? new byte[0]).Select((c) => c == 0 ? 0 : 1)));
+                metric.Properties.Add("Bytes", string.Join(",", bytes ?? new byte[0]));
+                metric.Properties.Add("Ticks", totalTicks.ToString());
+                _client.TrackMetric(metric);
             }
             catch (Exception e)
             {
