@@ -2,7 +2,6 @@ using ModernWpf.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using wpfcoretest;
 
 
 namespace wpfcoretest

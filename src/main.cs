@@ -173,7 +173,7 @@ namespace wpfcoretest
             Initializer.GetAttributes = x => x.GetCustomAttributes(true).OfType<System.Attribute>().ToArray();
 
 
-            Container.Register((typeof(IIMDbIItemStore<IMovieBasic>)), typeof(InMemoryIMDbMovieBasicStore), LifetimeType.Singleton);
+            Container.Register(typeof(IIMDbIItemStore<IMovieBasic>), typeof(InMemoryIMDbMovieBasicStore), LifetimeType.Singleton);
             Container.Register(typeof(ISysTray), typeof(SysTray), LifetimeType.Singleton);
             Container.Register(typeof(IAppSettings), typeof(AppSettings), LifetimeType.Singleton);
             Container.Register(typeof(ICustomEvent), typeof(AICustomEvent), LifetimeType.Singleton);
@@ -188,7 +188,7 @@ namespace wpfcoretest
             Container.Register(typeof(IMessageCenter), typeof(UIMessageCenter), LifetimeType.Singleton);
             Container.Register(typeof(ISPIMDbService), typeof(SPIMDbService), LifetimeType.Singleton);
             Container.Register(typeof(ISPIMDbService2), typeof(SPIMDbService2), LifetimeType.Singleton);
-            Container.Register((typeof(IIMDbIItemStore<IMovieDetail>)), typeof(InMemoryIMDbMovieDetailStore), LifetimeType.Singleton);
+            Container.Register(typeof(IIMDbIItemStore<IMovieDetail>), typeof(InMemoryIMDbMovieDetailStore), LifetimeType.Singleton);
             Container.Register(typeof(IWatchProvider), typeof(WatchProvider), LifetimeType.Singleton);
 
             foreach (var item in typeof(IOC).Assembly.DefinedTypes.Where(x => x.BaseType == typeof(dalnefen.Toolkit14.ViewModelBase)).Select(x => new { Type = x, IsSingleton = x.GetCustomAttribute<SingletonAttribute>() != null }).ToList())
