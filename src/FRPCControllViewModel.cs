@@ -79,7 +79,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= IPEndPoint.MaxPort)
                         {
                             FRPCRemotePort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeRemotePortCommand), new Dictionary<string, string>() { { "Port", FRPCRemotePort } });
@@ -102,7 +102,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= IPEndPoint.MaxPort)
                         {
                             FRPCServerPort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeServerPortCommand), new Dictionary<string, string>() { { "Port", FRPCServerPort } });
@@ -148,7 +148,7 @@ namespace wpfcoretest
                 {
                     if (newText.IsNotEmptyItems())
                     {
-                        if (int.TryParse(newText, out var port) && port >= 1 && port <= 65535)
+                        if (int.TryParse(newText, out var port) && port >= 1 && port <= IPEndPoint.MaxPort)
                         {
                             FRPCLocalPort = port.ToString();
                             CustomEvent.TrackEvent(nameof(FRPCControllViewModel) + "_" + nameof(ChangeLocalPortCommand), new Dictionary<string, string>() { { "Port", FRPCLocalPort } });

@@ -146,7 +146,7 @@ namespace wpfcoretest
 
                if (port.IsNotEmptyItems())
                {
-                  if (int.TryParse(port, out var nport) && nport >= 1 && nport <= 65535)
+                  if (int.TryParse(port, out var nport) && nport >= 1 && nport <= IPEndPoint.MaxPort)
                   {
                      Port = nport.ToString();
                      CustomEvent.TrackEvent("HTTPControlViewModel_ChangePortCommand", new Dictionary<string, string>() { ["Port"] = Port });

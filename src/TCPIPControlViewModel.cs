@@ -154,7 +154,7 @@ namespace wpfcoretest
                         int Lport;
                         if (int.TryParse(inputPort, out Lport))
                         {
-                            if (Lport >= 1 && Lport <= 65535)
+                            if (Lport >= 1 && Lport <= IPEndPoint.MaxPort)
                             {
                                 Port = Lport.ToString();
                                 CustomEvent.TrackEvent($"{nameof(TCPIPControlViewModel)}_{nameof(ChangePortCommand)}", new Dictionary<string, string>() { ["Port"] = Port });
