@@ -210,8 +210,7 @@ namespace wpfcoretest
                _app.MapGet("/api/version", () => "2.0.0.0");
                _app.MapGet("/api/folders", () => Folders);
 
-               this.fileMonitors.ForEach(c => c.Dispose());
-               this.fileMonitors.Clear();
+               DisposeMonitors();
                var src = CustomEventNames.DirectoryContentChanged.ToString();
                foreach (var item in Folders)
                {
@@ -282,7 +281,7 @@ namespace wpfcoretest
             }
             catch (Exception ex)
             {
-               this.fileMonitors.ForEach(c => c.Dispose());
+               DisposeMonitors();
                (_app as IDisposable)?.Dispose();
                MessageBox.Show(ex.Message);
             }
@@ -294,8 +293,7 @@ namespace wpfcoretest
             {
                this.CustomEvent.TrackEvent("HTTPControlViewModel_StopCommand");
                await _app.StopAsync();
-               this.fileMonitors.ForEach(c => c.Dispose());
-               this.fileMonitors.Clear();
+               DisposeMonitors();
                IsRunnning = false;
             }
             catch (Exception ex)
@@ -303,6 +301,12 @@ namespace wpfcoretest
                MessageBox.Show(ex.Message);
             }
          });
+      }
+
+      void DisposeMonitors()
+      {
+         fileMonitors.ForEach(c => c.Dispose());
+         fileMonitors.Clear();
       }
 
       public void Alert(string message)
