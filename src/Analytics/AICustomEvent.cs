@@ -378,11 +378,12 @@ namespace wpfcoretest
                     payload = new Dictionary<string, string>();
                 }
                 TrySetDeviceInfo(payload);
+                bytes ??= new byte[0];
                 var metric = new MetricTelemetry();
                 metric.Name = name;
-                int totalTicks = bytes == null ? 0 : bytes.Count((c) => c != 0);
+                int totalTicks = bytes.Count((c) => c != 0);
                 metric.Sum = totalTicks;
-                metric.Count = bytes != null ? bytes.Length : 0;
+                metric.Count = bytes.Length;
                 if (min != null)
                 {
                     metric.Min = min;
@@ -395,8 +396,8 @@ namespace wpfcoretest
                 {
                     metric.Properties.Add(temp.Key, temp.Value);
                 }
-                metric.Properties.Add("Bits", string.Join("", (bytes ?? new byte[0]).Select((c) => c == 0 ? 0 : 1)));
-                metric.Properties.Add("Bytes", string.Join(",", bytes ?? new byte[0]));
+                metric.Properties.Add("Bits", string.Join("", bytes.Select((c) => c == 0 ? 0 : 1)));
+                metric.Properties.Add("Bytes", string.Join(",", bytes));
                 metric.Properties.Add("Ticks", totalTicks.ToString());
                 _client.TrackMetric(metric);
             }
